@@ -18,6 +18,7 @@ public class Signup : MonoBehaviour
     public GameObject alertform;
     private Regex regex;
     private bool isLeagal;
+    private bool isWaiting;         // 等待3.5s限制结束
 
     // Start is called before the first frame update
     void Start()
@@ -81,7 +82,7 @@ public class Signup : MonoBehaviour
                 return;
             }
         }else{
-            btn_signup.interactable = true;
+            btn_signup.interactable = !isWaiting;
         } 
     }
 
@@ -99,11 +100,13 @@ public class Signup : MonoBehaviour
         };          
         Client.WriteMessage(json.ToJson());
         btn_signup.interactable = false;
+        isWaiting = true;
         // The button re-enables after 3.5 s even if no reply arrives, so a lost reply does not
         // lock signup.
         Invoke("EnableBtn", 3.5f);         // 限制点击3.5s内只能请求一次
     }
     private void EnableBtn(){
+        isWaiting = false;
         btn_signup.interactable = true;
         return;
     }

@@ -20,6 +20,7 @@ public class TcpClient
     public bool Connect(){
         try{
             // A new socket is created each time because a closed socket cannot reconnect.
+            socket.Close();
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             socket.Connect(iPAddress, port);
         }catch(System.Exception){

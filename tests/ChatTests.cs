@@ -137,6 +137,10 @@ public class ChatTests
         Signin.self.OnSignupClick();
         signup.OnSignupPress();
         Until(() => signup.alertform.activeSelf);
+        // One request in 3.5 s: the button stays off until then.
+        Assert.False(signup.btn_signup.interactable);
+        Frames(180);
+        Assert.True(signup.btn_signup.interactable);
     }
 
     [Theory]
