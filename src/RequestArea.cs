@@ -38,7 +38,7 @@ public class RequestArea : MonoBehaviour
     /// </summary>
     public void AddRequest(int id, string name, bool isRoom){
         Request newreq = Instantiate(request, content.transform).GetComponent<Request>();
-        JsonData R = Const.GetRequest();
+        JsonData requests = Const.GetRequest();
         newreq.id = id;
         newreq.uname.text = name;
         newreq.isRoom = isRoom;
@@ -48,8 +48,8 @@ public class RequestArea : MonoBehaviour
         OnMouseEnter();     // 触发一次
         if(!isRoom){
             newreq.text.text = "交个朋友吧！";
-            R["fri"][id.ToString()] = name;
+            requests["fri"][id.ToString()] = name;
         }
-        Const.SetRequest(R);
+        Const.SetRequest(requests);
     }
 }
