@@ -63,7 +63,7 @@ public class ChatTests
         }
         public void Send(JsonData message){
             string body = message.ToJson();
-            byte[] buffer = Encoding.UTF8.GetBytes(Encoding.UTF8.GetByteCount(body).ToString("D12") + body);
+            byte[] buffer = Encoding.UTF8.GetBytes(Encoding.UTF8.GetByteCount(body).ToString("D" + Const.HEAD_SIZE) + body);
             tcp.Write(buffer, buffer.Length);
         }
         public JsonData Recv(){
@@ -98,7 +98,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void Job1_ConnectsAtStartAndAlertsWhenServerGoesAway(){
+    public void ConnectsAtStartAndAlertsWhenServerGoesAway(){
         Me("甲");
         Assert.True(Client.isConnect);
         Assert.False(Menu.self.conAlert.activeSelf);
@@ -118,7 +118,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void Job2_SignUpFillsSigninOrAlertsWhenTaken(){
+    public void SignUpFillsSigninOrAlertsWhenTaken(){
         Load(0);
         Signin.self.OnSignupClick();
         Frames(1);
@@ -167,7 +167,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void Job3_SignInLoadsMainSceneOrAlertsAndRemembers(){
+    public void SignInLoadsMainSceneOrAlertsAndRemembers(){
         Peer me = new Peer("乙");
         Load(0);
         Signin.self.account.text = me.account;
@@ -189,7 +189,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void Job4_MenuShowsNameOpensSearchAndExits(){
+    public void MenuShowsNameOpensSearchAndExits(){
         Peer me = Me("丙");
         Assert.Equal("丙", Menu.self.uname.text);
         Menu.self.OnSearchClick();
@@ -205,7 +205,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void Job5_FriendListWithLastMessageAndTabs(){
+    public void FriendListWithLastMessageAndTabs(){
         Peer friend = new Peer("戊");
         Me("丁", friend, "a.b");
         Message item = Siderbar.self.friends[friend.id];
@@ -218,7 +218,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void Job6_AddFriendByAccountShowsTheAnswer(){
+    public void AddFriendByAccountShowsTheAnswer(){
         Peer other = new Peer("己");
         Peer me = Me("庚");
         Menu.self.OnSearchClick();
@@ -238,7 +238,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void Job7_RequestsAreShownKeptAcceptedAndRefused(){
+    public void RequestsAreShownKeptAcceptedAndRefused(){
         Peer me = Me("辛");
         Peer accepted = new Peer("壬"), refused = new Peer("癸");
         Transform content = RequestArea.self.content.transform;
@@ -263,7 +263,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void Job8_ChatOpensSendsReceivesClosesAndScrolls(){
+    public void ChatOpensSendsReceivesClosesAndScrolls(){
         Peer friend = new Peer("丑");
         Peer me = Me("子", friend, "早");
         Message item = Siderbar.self.friends[friend.id];
@@ -298,7 +298,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void Job9_BubbleStretchesOnlyWhenContentIsNarrow(){
+    public void BubbleStretchesOnlyWhenContentIsNarrow(){
         GameObject content = new GameObject("content");
         OneChat chat = Scenes.Bubble("chat", content).GetComponent<OneChat>();
         chat.bubbleRect.sizeDelta = new Vector2(200, 80);
@@ -313,7 +313,7 @@ public class ChatTests
     }
 
     [Fact]
-    public void Job9_ValidatorsTakeDigitsOnly(){
+    public void ValidatorsTakeDigitsOnly(){
         var phone = new TMP_PhoneNumberValidator();
         string text = "";
         int pos = 0;
